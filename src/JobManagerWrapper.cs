@@ -1,0 +1,35 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using JobLimit;
+
+/// <summary>
+/// Holds a native job section manager without owning it. Dispose does not release the pointer.
+/// </summary>
+public class JobManagerWrapper : IJobManagerWrapper, IDisposable
+{
+	protected unsafe IJobSectionManager* m_pManager;
+
+	public unsafe JobManagerWrapper(IJobSectionManager* pManager)
+	{
+		m_pManager = pManager;
+	}
+
+	private void DisposeManaged()
+	{
+	}
+
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			DisposeManaged();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

@@ -41,6 +41,11 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 		GC.KeepAlive(this);
 	}
 
+	~HistoryItemWithAutoRipFileProperties()
+	{
+		Dispose(A_0: false);
+	}
+
 	private void DisposeManaged()
 	{
 		ReleaseFileProperties();

@@ -182,57 +182,57 @@ internal static unsafe bool GetStopIfStationIsFarEast(CRippingThreadContextImpl*
 	return value;
 }
 
-internal static unsafe void ForwardRipperStopped(CRippingThreadContextImpl* context, ATL.at* streamUid, eServerStopCode stopCode)
+internal static unsafe void ForwardRipperStopped(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, eServerStopCode stopCode)
 {
 	// Events are dropped while no business logic has been set on the handle at offset 8; only some
 	// forwarders check this, and the others assume a target is present.
 	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
 		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-		string uid = new string(cba((ATL.bm*)streamUid));
+		string uid = new string(cba((ATL.CStringW*)streamUid));
 		logic.OnRipperStopped(uid, (int)stopCode);
 	}
 }
 
-internal static unsafe void ForwardRipperStarted(CRippingThreadContextImpl* context, ATL.at* streamUid)
+internal static unsafe void ForwardRipperStarted(CRippingThreadContextImpl* context, ATL.CStringW* streamUid)
 {
 	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
 		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-		string uid = new string(cba((ATL.bm*)streamUid));
+		string uid = new string(cba((ATL.CStringW*)streamUid));
 		logic.OnRipperStarted(uid);
 	}
 }
 
-internal static unsafe void ForwardFailedServer(CRippingThreadContextImpl* context, ATL.at* streamUid)
+internal static unsafe void ForwardFailedServer(CRippingThreadContextImpl* context, ATL.CStringW* streamUid)
 {
 	// No null check here, unlike the started and stopped events, so a missing target fails at the
 	// call.
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUid));
+	string uid = new string(cba((ATL.CStringW*)streamUid));
 	logic.AddFailedServer(uid);
 }
 
-internal static unsafe void ForwardContinuousRippingEnd(CRippingThreadContextImpl* context, AudioCutterCore.ACStreamParams* @params, ATL.at* streamUID, ATL.at* filePath, long startTime, long endTime)
+internal static unsafe void ForwardContinuousRippingEnd(CRippingThreadContextImpl* context, AudioCutterCore.ACStreamParams* @params, ATL.CStringW* streamUID, ATL.CStringW* filePath, long startTime, long endTime)
 {
 	ContinuousTrackEndInfo info = null;
 	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
 		info = new ContinuousTrackEndInfo();
 		// Each field is read at a fixed byte offset into the native stream parameters; the offsets
 		// must match that struct's layout exactly.
-		info.tormeraID = new string(cba((ATL.bm*)((nint)@params + 24)));
+		info.tormeraID = new string(cba((ATL.CStringW*)((nint)@params + 24)));
 		info.bitrate = *(int*)((nint)@params + 16);
-		info.category = new string(cba((ATL.bm*)((nint)@params + 32)));
-		info.cover = new string(cba((ATL.bm*)((nint)@params + 36)));
+		info.category = new string(cba((ATL.CStringW*)((nint)@params + 32)));
+		info.cover = new string(cba((ATL.CStringW*)((nint)@params + 36)));
 		info.endTime = endTime;
 		info.startTime = startTime;
-		info.filePath = new string(cba((ATL.bm*)filePath));
-		info.name = new string(cba((ATL.bm*)((nint)@params + 28)));
-		info.source = new string(cba((ATL.bm*)((nint)@params + 44)));
-		info.stationName = new string(cba((ATL.bm*)((nint)@params + 8)));
+		info.filePath = new string(cba((ATL.CStringW*)filePath));
+		info.name = new string(cba((ATL.CStringW*)((nint)@params + 28)));
+		info.source = new string(cba((ATL.CStringW*)((nint)@params + 44)));
+		info.stationName = new string(cba((ATL.CStringW*)((nint)@params + 8)));
 		// The stream type is the int at offset 0, cast directly to the managed enum, so the
 		// numeric values on both sides must agree.
 		info.streamType = (ContinuousTrackEndInfo.StreamType)(*(int*)@params);
-		info.streamuid = new string(cba((ATL.bm*)streamUID));
-		info.year = new string(cba((ATL.bm*)((nint)@params + 40)));
+		info.streamuid = new string(cba((ATL.CStringW*)streamUID));
+		info.year = new string(cba((ATL.CStringW*)((nint)@params + 40)));
 		GetBusinessLogic((hp*)((nint)context + 8)).OnContinousRippingEnd(info);
 	}
 }
@@ -246,53 +246,53 @@ internal static unsafe void ForwardMp3Buffer(CRippingThreadContextImpl* context,
 	}
 }
 
-internal static unsafe void ForwardRipModeChanged(CRippingThreadContextImpl* context, ATL.at* streamUID, [MarshalAs(UnmanagedType.U1)] bool isRecording, [MarshalAs(UnmanagedType.U1)] bool isContinous, [MarshalAs(UnmanagedType.U1)] bool isPlaying)
+internal static unsafe void ForwardRipModeChanged(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool isRecording, [MarshalAs(UnmanagedType.U1)] bool isContinous, [MarshalAs(UnmanagedType.U1)] bool isPlaying)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUID));
+	string uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.UpdateRipModeChanged(uid, isRecording, isContinous, isPlaying);
 }
 
-internal static unsafe void ForwardTrackName(CRippingThreadContextImpl* context, ATL.at* streamUid, CCutTrack* cutTrack, [MarshalAs(UnmanagedType.U1)] bool startTrack, [MarshalAs(UnmanagedType.U1)] bool isContinous)
+internal static unsafe void ForwardTrackName(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, CCutTrack* cutTrack, [MarshalAs(UnmanagedType.U1)] bool startTrack, [MarshalAs(UnmanagedType.U1)] bool isContinous)
 {
 	TrackName track = null;
 	track = new TrackName();
 	track.isStarting = startTrack;
-	track.artist = new string(cba((ATL.bm*)((nint)cutTrack + 112)));
-	track.title = new string(cba((ATL.bm*)((nint)cutTrack + 116)));
-	track.songId = new string(cba((ATL.bm*)((nint)cutTrack + 80)));
+	track.artist = new string(cba((ATL.CStringW*)((nint)cutTrack + 112)));
+	track.title = new string(cba((ATL.CStringW*)((nint)cutTrack + 116)));
+	track.songId = new string(cba((ATL.CStringW*)((nint)cutTrack + 80)));
 	track.isContinous = isContinous;
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUid));
+	string uid = new string(cba((ATL.CStringW*)streamUid));
 	logic.UpdateTrackName(uid, track);
 }
 
-internal static unsafe void ForwardServerStatus(CRippingThreadContextImpl* context, ATL.at* streamUID, int status)
+internal static unsafe void ForwardServerStatus(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, int status)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUID));
+	string uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.UpdateServerStatus(uid, status);
 }
 
-internal static unsafe void ForwardJustStartedState(CRippingThreadContextImpl* context, ATL.at* streamUID, [MarshalAs(UnmanagedType.U1)] bool justStatrted)
+internal static unsafe void ForwardJustStartedState(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool justStatrted)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUID));
+	string uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.UpdateJustStartedState(uid, justStatrted);
 }
 
-internal static unsafe void ForwardDownloadedBytes(CRippingThreadContextImpl* context, ATL.at* streamUID, uint dwnDytes)
+internal static unsafe void ForwardDownloadedBytes(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, uint dwnDytes)
 {
 	string uid;
 	// Widened through ulong so the unsigned 32-bit count stays positive in the long passed on; for
 	// example, 4000000000 stays 4000000000.
 	ulong bytes = dwnDytes;
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	uid = new string(cba((ATL.bm*)streamUID));
+	uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.UpdateDownloadedBytes(uid, (long)bytes);
 }
 
-internal static unsafe void ForwardRecordState(CRippingThreadContextImpl* context, ATL.at* streamUid, uint ripMode, [MarshalAs(UnmanagedType.U1)] bool start)
+internal static unsafe void ForwardRecordState(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, uint ripMode, [MarshalAs(UnmanagedType.U1)] bool start)
 {
 	eRecordRipType ripType = default(eRecordRipType);
 	// The high rip mode picks the record type: 1 is continuous, 2 wish hunt, and 4 or 8 manual;
@@ -305,14 +305,14 @@ internal static unsafe void ForwardRecordState(CRippingThreadContextImpl* contex
 		ripType = eRecordRipType.eRecordRipType_Manual;
 	}
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUid));
+	string uid = new string(cba((ATL.CStringW*)streamUid));
 	logic.ReportRecordState(uid, ripType, start);
 }
 
-internal static unsafe void ForwardPlayState(CRippingThreadContextImpl* context, ATL.at* streamUid, [MarshalAs(UnmanagedType.U1)] bool start)
+internal static unsafe void ForwardPlayState(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, [MarshalAs(UnmanagedType.U1)] bool start)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.bm*)streamUid));
+	string uid = new string(cba((ATL.CStringW*)streamUid));
 	logic.ReportPlayState(uid, start);
 }
 
@@ -320,7 +320,7 @@ internal static unsafe Broadcast_TrackPosition ToManagedTrackPosition(BroadcastT
 {
 	Broadcast_TrackPosition position = null;
 	position = new Broadcast_TrackPosition();
-	position.characteristicSequence = new string(cba((ATL.bm*)pos));
+	position.characteristicSequence = new string(cba((ATL.CStringW*)pos));
 	// Native track position layout: a string at 0, four 64-bit values at 8 to 32, and two ints at
 	// 40 and 44.
 	position.sequenceOffset = *(long*)((nint)pos + 8);
@@ -333,86 +333,86 @@ internal static unsafe Broadcast_TrackPosition ToManagedTrackPosition(BroadcastT
 	return result;
 }
 
-internal static unsafe void ForwardConnectionSucceeded(CRippingThreadContextImpl* context, ATL.at* streamUID, ATL.at* mirrorUrl, ATL.at* icyHeader, ulong timeStamp, [MarshalAs(UnmanagedType.U1)] bool isWishHunting, int requestNumber)
+internal static unsafe void ForwardConnectionSucceeded(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* mirrorUrl, ATL.CStringW* icyHeader, ulong timeStamp, [MarshalAs(UnmanagedType.U1)] bool isWishHunting, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string mirror;
-	string header = new string(cba((ATL.bm*)icyHeader));
-	mirror = new string(cba((ATL.bm*)mirrorUrl));
-	uid = new string(cba((ATL.bm*)streamUID));
+	string header = new string(cba((ATL.CStringW*)icyHeader));
+	mirror = new string(cba((ATL.CStringW*)mirrorUrl));
+	uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.ReportBroadcastStreamConnectionSucceeded(uid, mirror, header, (long)timeStamp, requestNumber, isWishHunting);
 }
 
-internal static unsafe void ForwardConnectionEnded(CRippingThreadContextImpl* context, ATL.at* streamUID, ATL.at* reason, ATL.at* mirrorUrl, int requestNumber)
+internal static unsafe void ForwardConnectionEnded(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* reason, ATL.CStringW* mirrorUrl, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string reasonText;
-	string mirror = new string(cba((ATL.bm*)mirrorUrl));
-	reasonText = new string(cba((ATL.bm*)reason));
-	uid = new string(cba((ATL.bm*)streamUID));
+	string mirror = new string(cba((ATL.CStringW*)mirrorUrl));
+	reasonText = new string(cba((ATL.CStringW*)reason));
+	uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.ReportBroadcastStreamConnectionEnded(uid, reasonText, mirror, requestNumber);
 }
 
-internal static unsafe void ForwardConnectionFailed(CRippingThreadContextImpl* context, ATL.at* streamUID, ATL.at* mirrorUrl, ATL.at* httpStatus, int requestNumber)
+internal static unsafe void ForwardConnectionFailed(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* mirrorUrl, ATL.CStringW* httpStatus, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string mirror;
-	string status = new string(cba((ATL.bm*)httpStatus));
-	mirror = new string(cba((ATL.bm*)mirrorUrl));
-	uid = new string(cba((ATL.bm*)streamUID));
+	string status = new string(cba((ATL.CStringW*)httpStatus));
+	mirror = new string(cba((ATL.CStringW*)mirrorUrl));
+	uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.ReportBroadcastStreamConnectionFailed(uid, mirror, status, requestNumber);
 }
 
-internal static unsafe void ForwardTagChanged(CRippingThreadContextImpl* context, ATL.at* streamUID, ATL.at* tagstring, BroadcastTrackPosition* pos, int requestNumber)
+internal static unsafe void ForwardTagChanged(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* tagstring, BroadcastTrackPosition* pos, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string tag;
 	Broadcast_TrackPosition position = ToManagedTrackPosition(pos);
-	tag = new string(cba((ATL.bm*)tagstring));
-	uid = new string(cba((ATL.bm*)streamUID));
+	tag = new string(cba((ATL.CStringW*)tagstring));
+	uid = new string(cba((ATL.CStringW*)streamUID));
 	logic.ReportBroadcastTagChanged(uid, tag, position, requestNumber);
 }
 
-internal static unsafe void ForwardTrackCutBegin(CRippingThreadContextImpl* context, ATL.at* streamId, ATL.at* songId, BroadcastTrackPosition* pos, ATL.at* quality, int silenceQualityThresholdLevel, int requestNumber)
+internal static unsafe void ForwardTrackCutBegin(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, BroadcastTrackPosition* pos, ATL.CStringW* quality, int silenceQualityThresholdLevel, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
-	string qualityText = new string(cba((ATL.bm*)quality));
+	string qualityText = new string(cba((ATL.CStringW*)quality));
 	position = ToManagedTrackPosition(pos);
-	song = new string(cba((ATL.bm*)songId));
-	stream = new string(cba((ATL.bm*)streamId));
+	song = new string(cba((ATL.CStringW*)songId));
+	stream = new string(cba((ATL.CStringW*)streamId));
 	logic.ReportBroadcastTrackCutBegin(stream, song, position, qualityText, silenceQualityThresholdLevel, requestNumber);
 }
 
-internal static unsafe void ForwardTrackCutEnd(CRippingThreadContextImpl* context, ATL.at* streamId, ATL.at* songId, BroadcastTrackPosition* pos, ATL.at* quality, int silenceQualityThresholdLevel, int requestNumber)
+internal static unsafe void ForwardTrackCutEnd(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, BroadcastTrackPosition* pos, ATL.CStringW* quality, int silenceQualityThresholdLevel, int requestNumber)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
-	string qualityText = new string(cba((ATL.bm*)quality));
+	string qualityText = new string(cba((ATL.CStringW*)quality));
 	position = ToManagedTrackPosition(pos);
-	song = new string(cba((ATL.bm*)songId));
-	stream = new string(cba((ATL.bm*)streamId));
+	song = new string(cba((ATL.CStringW*)songId));
+	stream = new string(cba((ATL.CStringW*)streamId));
 	logic.ReportBroadcastTrackCutEnd(stream, song, position, qualityText, silenceQualityThresholdLevel, requestNumber);
 }
 
-internal static unsafe void ForwardCutEndFailed(CRippingThreadContextImpl* context, ATL.at* streamId, ATL.at* songId, ATL.at* medialoadItemId, ATL.at* medialoadItemWishlistUid)
+internal static unsafe void ForwardCutEndFailed(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, ATL.CStringW* medialoadItemId, ATL.CStringW* medialoadItemWishlistUid)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string stream;
 	string song;
 	string itemId;
-	string wishlistUid = new string(cba((ATL.bm*)medialoadItemWishlistUid));
-	itemId = new string(cba((ATL.bm*)medialoadItemId));
-	song = new string(cba((ATL.bm*)songId));
-	stream = new string(cba((ATL.bm*)streamId));
+	string wishlistUid = new string(cba((ATL.CStringW*)medialoadItemWishlistUid));
+	itemId = new string(cba((ATL.CStringW*)medialoadItemId));
+	song = new string(cba((ATL.CStringW*)songId));
+	stream = new string(cba((ATL.CStringW*)streamId));
 	logic.ReportCutEndFailed(stream, song, itemId, wishlistUid);
 }
 
@@ -514,7 +514,7 @@ internal static unsafe hq* InitContextConfigRoot(hq* root)
 
 internal static unsafe void DestroyTrackPosition(BroadcastTrackPosition* position)
 {
-	cbd((ATL.at*)position);
+	cbd((ATL.CStringW*)position);
 }
 
 internal static unsafe void DestroyShoutcastTrackEndEvent(BroadcastTrackEnd_Shoutcast_Event* endEvent)
@@ -534,12 +534,12 @@ internal static unsafe int GetMirrorCount(CCutTrackDataInfo* info)
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static unsafe bool GetNextMirror(CCutTrackDataInfo* info, ATL.at* mirror)
+internal static unsafe bool GetNextMirror(CCutTrackDataInfo* info, ATL.CStringW* mirror)
 {
 	CStringList.CNode* node;
 	bool result;
 	__POSITION** position;
-	ATL.at* value;
+	ATL.CStringW* value;
 	// Offset 60 holds the iteration cursor; when it is zero, the walk restarts from the list head
 	// at offset 4.
 	if (*(int*)((nint)info + 60) == 0) {
@@ -554,7 +554,7 @@ internal static unsafe bool GetNextMirror(CCutTrackDataInfo* info, ATL.at* mirro
 		}
 		*(int*)position = *(int*)node;
 		// The mirror string sits 8 bytes into the list node.
-		value = (ATL.at*)((nint)node + 8);
+		value = (ATL.CStringW*)((nint)node + 8);
 		cbc(mirror, value);
 		result = true;
 	} else {
@@ -673,7 +673,7 @@ internal static unsafe void StopWatchdogTimer(CRipperBase* ripper)
 	}
 }
 
-internal static unsafe void DeleteFileWithRetry(CRipperBase* ripper, ATL.at* filePath)
+internal static unsafe void DeleteFileWithRetry(CRipperBase* ripper, ATL.CStringW* filePath)
 {
 	// At most three delete attempts with 20 ms pauses between them; the loop ends early once the
 	// file is gone or the delete succeeds, and a file that stays locked is left in place.
@@ -683,7 +683,7 @@ internal static unsafe void DeleteFileWithRetry(CRipperBase* ripper, ATL.at* fil
 		if (!FileExists(filePath)) {
 			break;
 		}
-		char* path = cba((ATL.bm*)filePath);
+		char* path = cba((ATL.CStringW*)filePath);
 		if (DeleteFileW(path) == 0) {
 			Sleep(20u);
 		} else {
@@ -804,7 +804,7 @@ internal static unsafe void FreeAssoc(ht* map, ht.CAssoc* assoc)
 {
 	// The freed node goes to the front of the free list at offset 16, and the count at offset 12
 	// drops by one; when it reaches zero, the whole map storage is released.
-	cbd((ATL.at*)assoc);
+	cbd((ATL.CStringW*)assoc);
 	*(int*)((nint)assoc + 8) = *(int*)((nint)map + 16);
 	*(int*)((nint)map + 16) = (int)assoc;
 	*(int*)((nint)map + 12) = *(int*)((nint)map + 12) - 1;
@@ -813,7 +813,7 @@ internal static unsafe void FreeAssoc(ht* map, ht.CAssoc* assoc)
 	}
 }
 
-internal static unsafe int CompareElements(ATL.at* pElement1, char** pElement2)
+internal static unsafe int CompareElements(ATL.CStringW* pElement1, char** pElement2)
 {
 	int argsValid;
 	if (pElement1 != null && pElement2 != null) {

@@ -40,6 +40,21 @@ namespace AutoRip
 			collector.setAutoRipper4TrackCutRealignmentManager(this);
 		}
 
+		public override void setTormeraInterfaces(ITormeraInterfaces tormeraInterfaces)
+		{
+			tormeraInterfacesProvider = tormeraInterfaces;
+			CommonTormeraComponent.InitializeComponent(tormeraInterfaces.getTormeraSettings());
+			bussinessLogic = tormeraInterfaces.getRadioBussinessLogic();
+			radioBussinessLogic = new RadioBussinessLogic(tormeraInterfaces, bussinessLogic);
+			bussinessLogic.ManagedRadioBussinessLogic = radioBussinessLogic;
+		}
+
+		public override void shutDown()
+		{
+			StopOperations();
+			CommonTormeraComponent.UninitializeComponent();
+		}
+
 		public IRadioBussinessLogic GetBussinessLogic()
 		{
 			IRadioBussinessLogic result = bussinessLogic;

@@ -33,6 +33,39 @@ namespace AutoRip
 
 		private unsafe AutoRipJobLimitListener* pJobLimitListener;
 
+		/// <summary>
+		/// Joins the host logic to the native side: the recording page, and the ripping thread
+		/// context whose roots hold the host logic (+8) and the ripping configuration (+4).
+		/// </summary>
+		public unsafe RadioBussinessLogic(ITormeraInterfaces tormeraInterfaces, IRadioBussinessLogic bsLogic)
+		{
+			_tormeraInterfaces = tormeraInterfaces;
+			_bsLogic = bsLogic;
+			featuresValidator = tormeraInterfaces.getFeaturesValidator();
+			pTormeraManager = (ITormeraManager*)tormeraInterfaces.getTormeraManager().ToPointer();
+			m_pRipperDlg = Module1.new_CRipPage();
+			pRipContext = Module1.new_CRippingThreadContextImpl();
+			Module1.SetContextConfig(Module1.InitContextConfigRoot((hq*)((nint)pRipContext + 4)), new RippingContextConfig());
+			Module1.SetBusinessLogic(Module1.InitBusinessLogicRoot((hp*)((nint)pRipContext + 8)), bsLogic);
+			Module1.SetTrackDoneCallback(OnTrackDone);
+			bsLogic.RipManager = new RipManagerWrapper(pTormeraManager, (IRippingThreadContext*)pRipContext, bsLogic);
+		}
+
+		public virtual void OnTormeraIsClosing()
+		{
+			StopAllRipping();
+		}
+
+		/// <summary>
+		/// The engine's report of a finished track. The history entry takes ownership of the native
+		/// file properties; the ripper's mode tells listen-only (128) and continuous (32) tracks.
+		/// </summary>
+		private unsafe void OnTrackDone(IntPtr p)
+		{
+			AutoRipFileProperties* pFileProp = (AutoRipFileProperties*)p.ToPointer();
+			_bsLogic.AddToHistory(new HistoryItemWithAutoRipFileProperties(pFileProp, (pFileProp->ripMode & 128) != 0, (pFileProp->ripMode & 32) != 0));
+		}
+
 		public virtual unsafe void StopAllRipping()
 		{
 			_bsLogic.StopAllRipping();

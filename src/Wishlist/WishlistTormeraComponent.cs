@@ -32,6 +32,18 @@ namespace Wishlist
 			GC.KeepAlive(this);
 		}
 
+		public override void setTormeraInterfaces(ITormeraInterfaces tormeraInterfaces)
+		{
+			CommonTormeraComponent.InitializeComponent(tormeraInterfaces.getTormeraSettings());
+			autoMusicBusinessLogic = tormeraInterfaces.getAutoMusicTabBusinessLogic();
+			wishesTabBusinessLogic = autoMusicBusinessLogic;
+		}
+
+		public override void shutDown()
+		{
+			CommonTormeraComponent.UninitializeComponent();
+		}
+
 		public override void getInterfaces(InterfacesCollector collector)
 		{
 		}

@@ -40,7 +40,7 @@ internal unsafe partial class Module1
 	/// <summary>Messages posted with PostMessageW, oldest first.</summary>
 	internal static readonly Queue<tagMSG> s_postedMessages = new Queue<tagMSG>();
 
-	private static readonly Dictionary<uint, Timer> s_timers = new Dictionary<uint, Timer>();
+	internal static readonly Dictionary<uint, Timer> s_timers = new Dictionary<uint, Timer>();
 
 	/// <summary>Crash reports handed to the crash reporter.</summary>
 	internal static int s_crashReports;

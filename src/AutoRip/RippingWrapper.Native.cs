@@ -22,8 +22,8 @@ namespace AutoRip
 		}
 
 		/// <summary>
-		/// The wrapper owns the server info of its latest start. The engine reports the start
-		/// through this wrapper's ripping thread context.
+		/// The wrapper owns the server info of its latest start; the engine keeps its own copy and
+		/// reports the start through this wrapper's ripping thread context.
 		/// </summary>
 		protected unsafe CRipperBase* Start(uint ripMode, CServerInfo* serverInfo, CStringW* recordingJobComment)
 		{
@@ -31,6 +31,7 @@ namespace AutoRip
 			{
 				Module1.SetRecordingJobComment(serverInfo, recordingJobComment);
 			}
+			ReleaseNativeResources();
 			m_pInfo = serverInfo;
 			return Module1.StartRippingNew(m_pTormeraManager, serverInfo, ripMode, m_rippingThreadContext);
 		}

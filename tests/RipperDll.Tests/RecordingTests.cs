@@ -122,12 +122,16 @@ namespace RipperDll.Tests
 		}
 
 		[Fact]
-		public void ManualStationAndStatisticsUploadReachTheirTargets()
+		public void ManualStationReachesTheHost()
 		{
 			var station = new ManualAddedStation();
 			radio.AddManualStationLocaly(station);
 			Assert.Same(station, logic.Last("AddManualFavoriteStation")[0]);
+		}
 
+		[Fact]
+		public void CutStatisticsUploadStarts()
+		{
 			int uploads = Module1.s_cutStatisticsUploads;
 			radio.UploadCutStatistics();
 			Assert.Equal(uploads + 1, Module1.s_cutStatisticsUploads);

@@ -230,7 +230,7 @@ internal unsafe partial class Module1
 	/// <summary>Reads a value under HKEY_CURRENT_USER: 0 when it is there, 2 (not found) otherwise.</summary>
 	internal static int QueryRegistryValue(string key, string valueName, uint* value)
 	{
-		using (RegistryKey subKey = key.Length == 0 ? null : Registry.CurrentUser.OpenSubKey(key))
+		using (RegistryKey subKey = Registry.CurrentUser.OpenSubKey(key))
 		{
 			object found = subKey?.GetValue(valueName);
 			if (found == null)

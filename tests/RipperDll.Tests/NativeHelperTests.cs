@@ -70,12 +70,17 @@ namespace RipperDll.Tests
 		private static std.bi* WideString(string text, int capacity)
 		{
 			var s = (std.bi*)Module1.@new(24);
-			char* chars = capacity < 8 ? (char*)s : Module1.cba(RecordingTests.Text(text));
-			for (int i = 0; i < text.Length; i++)
+			if (capacity < 8)
 			{
-				chars[i] = text[i];
+				for (int i = 0; i < text.Length; i++)
+				{
+					((char*)s)[i] = text[i];
+				}
 			}
-			*(int*)s = capacity < 8 ? *(int*)s : (int)chars;
+			else
+			{
+				*(int*)s = (int)Module1.cba(RecordingTests.Text(text));
+			}
 			*(int*)((byte*)s + 16) = text.Length;
 			*(int*)((byte*)s + 20) = capacity;
 			return s;

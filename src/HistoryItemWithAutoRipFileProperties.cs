@@ -52,14 +52,15 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 	}
 
 	/// <summary>
-	/// Runs the native destructor and then frees the 208-byte block. The pointer is not cleared, so
-	/// a second call would free the same block twice.
+	/// Runs the native destructor and then frees the 208-byte block. The pointer is cleared, so a
+	/// second call frees nothing.
 	/// </summary>
 	private unsafe void ReleaseFileProperties()
 	{
 		if (m_pFileProp != null)
 		{
 			AutoRipFileProperties* pFileProp = m_pFileProp;
+			m_pFileProp = null;
 			Module1.dtor(pFileProp);
 			Module1.delete(pFileProp, 208u);
 		}

@@ -667,8 +667,8 @@ internal static unsafe void StartWatchdogTimer(CRipperBase* ripper)
 internal static unsafe void StopWatchdogTimer(CRipperBase* ripper)
 {
 	if (0 != *(int*)((nint)ripper + 244)) {
-		// Timer id 101 must match the id used in StartWatchdogTimer.
-		KillTimer(0, 101u);
+		// A timer without a window is killed by the id that SetTimer returned, not by 101.
+		KillTimer(0, (uint)(*(int*)((nint)ripper + 244)));
 		*(int*)((nint)ripper + 244) = 0;
 	}
 }

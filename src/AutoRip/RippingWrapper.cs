@@ -40,6 +40,7 @@ namespace AutoRip
 
 		private void DisposeManaged()
 		{
+			ReleaseNativeResources();
 		}
 
 		public virtual unsafe void StartManual([MarshalAs(UnmanagedType.U1)] bool countinous)
@@ -118,8 +119,8 @@ namespace AutoRip
 		}
 
 		/// <summary>
-		/// Native resources are released only on the finalizer path. An explicit Dispose runs the
-		/// managed path, which does nothing here.
+		/// Native resources are released on both paths: an explicit Dispose through the managed
+		/// path, and finalization directly.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)

@@ -42,6 +42,8 @@ internal unsafe partial class Module1
 
 	internal static readonly Dictionary<uint, Timer> s_timers = new Dictionary<uint, Timer>();
 
+	private static uint s_lastSystemTimerId = 0x7FF0;
+
 	/// <summary>Crash reports handed to the crash reporter.</summary>
 	internal static int s_crashReports;
 
@@ -172,11 +174,18 @@ internal unsafe partial class Module1
 		throw new CArchiveException(cause);
 	}
 
-	/// <summary>Timers post WM_TIMER (0x113) for their window into the message queue.</summary>
+	/// <summary>
+	/// Timers post WM_TIMER (0x113) for their window into the message queue. Without a window the
+	/// id is chosen here, unless it names a running timer.
+	/// </summary>
 	internal static uint SetTimer(int hWnd, uint id, uint elapse, int timerProc)
 	{
 		lock (s_timers)
 		{
+			if (hWnd == 0 && !s_timers.ContainsKey(id))
+			{
+				id = ++s_lastSystemTimerId;
+			}
 			KillTimer(hWnd, id);
 			s_timers[id] = new Timer(_ => PostMessageW((HWND__*)hWnd, 0x113u, id, 0), null, elapse, elapse);
 		}

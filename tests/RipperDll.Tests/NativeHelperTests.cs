@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using ATL;
@@ -147,7 +148,7 @@ namespace RipperDll.Tests
 			var ripper = (CRipperBase*)Module1.@new(544);
 			Module1.StartWatchdogTimer(ripper);
 			Module1.StartWatchdogTimer(ripper);
-			Assert.Equal((101, 1), (ripper->watchdogTimer, Module1.s_timers.Count));
+			Assert.Equal(((uint)ripper->watchdogTimer, 1), (Module1.s_timers.Keys.Single(), Module1.s_timers.Count));
 			Module1.StopWatchdogTimer(ripper);
 			Assert.Equal((0, 0), (ripper->watchdogTimer, Module1.s_timers.Count));
 

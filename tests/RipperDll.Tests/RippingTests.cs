@@ -48,6 +48,9 @@ namespace RipperDll.Tests
 
 			wrapper.ResetRequestNumber();
 			Assert.Equal(0, ((CRipperBase*)RecordingTests.Native(wrapper, "m_pRipper"))->requestNumber);
+			void* info = RecordingTests.Native(wrapper, "m_pInfo");
+			((IDisposable)wrapper).Dispose();
+			Assert.False(Module1.IsLiveBlock(info));
 		}
 
 		private static void SetNarrow(Tomb_stone* s, string text)
@@ -87,6 +90,10 @@ namespace RipperDll.Tests
 			item.Dispose();
 			Assert.False(Module1.IsLiveBlock(properties));
 			Assert.False(Module1.IsLiveBlock(artist));
+			item.Dispose();
+			var reused = (AutoRipFileProperties*)Module1.@new(208);
+			item.UpdateAutoRipFileDataFromPPQ(new RippedFileData { hasRealignment = true });
+			Assert.False(reused->hasRealignment);
 		}
 
 		/// <summary>Reaches the wrapper's protected conversion; never constructed.</summary>

@@ -64,13 +64,13 @@ internal static unsafe std.gt* AllocateElements(std.gs* allocator, uint _Count)
 	// 357913941 is the largest count whose size at 12 bytes per element still fits in 32 bits
 	// (357913941 * 12 = 4294967292); any larger count is refused before the multiply can wrap.
 	if (_Count > 357913941u) {
-		axe();
+		_Xlength_error();
 	}
 	byteCount = _Count * 12u;
 	// Blocks of 4096 bytes or more take a separate allocation path from smaller ones, so the free
 	// side must tell the two apart by the same byte size.
 	if (byteCount >= 4096u) {
-		memory = axf(byteCount);
+		memory = AllocateLargeBlock(byteCount);
 	} else if (byteCount != 0u) {
 		memory = @new(byteCount);
 	} else {
@@ -83,12 +83,12 @@ internal static unsafe std.gt* AllocateElements(std.gs* allocator, uint _Count)
 
 internal static unsafe void DestructRipperDllApp(CRipperDllApp* app)
 {
-	cht((CWinApp*)app);
+	dtor((CWinApp*)app);
 }
 
 internal static unsafe int ProcessWndProcException(CRipperDllApp* app, CException* exception, tagMSG* pMsg)
 {
-	int result = chs(exception, pMsg);
+	int result = BaseProcessWndProcException(exception, pMsg);
 	return result;
 }
 
@@ -188,7 +188,7 @@ internal static unsafe void ForwardRipperStopped(CRippingThreadContextImpl* cont
 	// forwarders check this, and the others assume a target is present.
 	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
 		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-		string uid = new string(cba((ATL.CStringW*)streamUid));
+		string uid = new string(GetString(streamUid));
 		logic.OnRipperStopped(uid, (int)stopCode);
 	}
 }
@@ -197,7 +197,7 @@ internal static unsafe void ForwardRipperStarted(CRippingThreadContextImpl* cont
 {
 	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
 		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-		string uid = new string(cba((ATL.CStringW*)streamUid));
+		string uid = new string(GetString(streamUid));
 		logic.OnRipperStarted(uid);
 	}
 }
@@ -207,7 +207,7 @@ internal static unsafe void ForwardFailedServer(CRippingThreadContextImpl* conte
 	// No null check here, unlike the started and stopped events, so a missing target fails at the
 	// call.
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUid));
+	string uid = new string(GetString(streamUid));
 	logic.AddFailedServer(uid);
 }
 
@@ -218,21 +218,21 @@ internal static unsafe void ForwardContinuousRippingEnd(CRippingThreadContextImp
 		info = new ContinuousTrackEndInfo();
 		// Each field is read at a fixed byte offset into the native stream parameters; the offsets
 		// must match that struct's layout exactly.
-		info.tormeraID = new string(cba((ATL.CStringW*)((nint)@params + 24)));
+		info.tormeraID = new string(GetString((ATL.CStringW*)((nint)@params + 24)));
 		info.bitrate = *(int*)((nint)@params + 16);
-		info.category = new string(cba((ATL.CStringW*)((nint)@params + 32)));
-		info.cover = new string(cba((ATL.CStringW*)((nint)@params + 36)));
+		info.category = new string(GetString((ATL.CStringW*)((nint)@params + 32)));
+		info.cover = new string(GetString((ATL.CStringW*)((nint)@params + 36)));
 		info.endTime = endTime;
 		info.startTime = startTime;
-		info.filePath = new string(cba((ATL.CStringW*)filePath));
-		info.name = new string(cba((ATL.CStringW*)((nint)@params + 28)));
-		info.source = new string(cba((ATL.CStringW*)((nint)@params + 44)));
-		info.stationName = new string(cba((ATL.CStringW*)((nint)@params + 8)));
+		info.filePath = new string(GetString(filePath));
+		info.name = new string(GetString((ATL.CStringW*)((nint)@params + 28)));
+		info.source = new string(GetString((ATL.CStringW*)((nint)@params + 44)));
+		info.stationName = new string(GetString((ATL.CStringW*)((nint)@params + 8)));
 		// The stream type is the int at offset 0, cast directly to the managed enum, so the
 		// numeric values on both sides must agree.
 		info.streamType = (ContinuousTrackEndInfo.StreamType)(*(int*)@params);
-		info.streamuid = new string(cba((ATL.CStringW*)streamUID));
-		info.year = new string(cba((ATL.CStringW*)((nint)@params + 40)));
+		info.streamuid = new string(GetString(streamUID));
+		info.year = new string(GetString((ATL.CStringW*)((nint)@params + 40)));
 		GetBusinessLogic((hp*)((nint)context + 8)).OnContinousRippingEnd(info);
 	}
 }
@@ -249,7 +249,7 @@ internal static unsafe void ForwardMp3Buffer(CRippingThreadContextImpl* context,
 internal static unsafe void ForwardRipModeChanged(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool isRecording, [MarshalAs(UnmanagedType.U1)] bool isContinous, [MarshalAs(UnmanagedType.U1)] bool isPlaying)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUID));
+	string uid = new string(GetString(streamUID));
 	logic.UpdateRipModeChanged(uid, isRecording, isContinous, isPlaying);
 }
 
@@ -258,26 +258,26 @@ internal static unsafe void ForwardTrackName(CRippingThreadContextImpl* context,
 	TrackName track = null;
 	track = new TrackName();
 	track.isStarting = startTrack;
-	track.artist = new string(cba((ATL.CStringW*)((nint)cutTrack + 112)));
-	track.title = new string(cba((ATL.CStringW*)((nint)cutTrack + 116)));
-	track.songId = new string(cba((ATL.CStringW*)((nint)cutTrack + 80)));
+	track.artist = new string(GetString((ATL.CStringW*)((nint)cutTrack + 112)));
+	track.title = new string(GetString((ATL.CStringW*)((nint)cutTrack + 116)));
+	track.songId = new string(GetString((ATL.CStringW*)((nint)cutTrack + 80)));
 	track.isContinous = isContinous;
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUid));
+	string uid = new string(GetString(streamUid));
 	logic.UpdateTrackName(uid, track);
 }
 
 internal static unsafe void ForwardServerStatus(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, int status)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUID));
+	string uid = new string(GetString(streamUID));
 	logic.UpdateServerStatus(uid, status);
 }
 
 internal static unsafe void ForwardJustStartedState(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool justStatrted)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUID));
+	string uid = new string(GetString(streamUID));
 	logic.UpdateJustStartedState(uid, justStatrted);
 }
 
@@ -288,7 +288,7 @@ internal static unsafe void ForwardDownloadedBytes(CRippingThreadContextImpl* co
 	// example, 4000000000 stays 4000000000.
 	ulong bytes = dwnDytes;
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	uid = new string(cba((ATL.CStringW*)streamUID));
+	uid = new string(GetString(streamUID));
 	logic.UpdateDownloadedBytes(uid, (long)bytes);
 }
 
@@ -305,14 +305,14 @@ internal static unsafe void ForwardRecordState(CRippingThreadContextImpl* contex
 		ripType = eRecordRipType.eRecordRipType_Manual;
 	}
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUid));
+	string uid = new string(GetString(streamUid));
 	logic.ReportRecordState(uid, ripType, start);
 }
 
 internal static unsafe void ForwardPlayState(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, [MarshalAs(UnmanagedType.U1)] bool start)
 {
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
-	string uid = new string(cba((ATL.CStringW*)streamUid));
+	string uid = new string(GetString(streamUid));
 	logic.ReportPlayState(uid, start);
 }
 
@@ -320,7 +320,7 @@ internal static unsafe Broadcast_TrackPosition ToManagedTrackPosition(BroadcastT
 {
 	Broadcast_TrackPosition position = null;
 	position = new Broadcast_TrackPosition();
-	position.characteristicSequence = new string(cba((ATL.CStringW*)pos));
+	position.characteristicSequence = new string(GetString((ATL.CStringW*)pos));
 	// Native track position layout: a string at 0, four 64-bit values at 8 to 32, and two ints at
 	// 40 and 44.
 	position.sequenceOffset = *(long*)((nint)pos + 8);
@@ -338,9 +338,9 @@ internal static unsafe void ForwardConnectionSucceeded(CRippingThreadContextImpl
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string mirror;
-	string header = new string(cba((ATL.CStringW*)icyHeader));
-	mirror = new string(cba((ATL.CStringW*)mirrorUrl));
-	uid = new string(cba((ATL.CStringW*)streamUID));
+	string header = new string(GetString(icyHeader));
+	mirror = new string(GetString(mirrorUrl));
+	uid = new string(GetString(streamUID));
 	logic.ReportBroadcastStreamConnectionSucceeded(uid, mirror, header, (long)timeStamp, requestNumber, isWishHunting);
 }
 
@@ -349,9 +349,9 @@ internal static unsafe void ForwardConnectionEnded(CRippingThreadContextImpl* co
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string reasonText;
-	string mirror = new string(cba((ATL.CStringW*)mirrorUrl));
-	reasonText = new string(cba((ATL.CStringW*)reason));
-	uid = new string(cba((ATL.CStringW*)streamUID));
+	string mirror = new string(GetString(mirrorUrl));
+	reasonText = new string(GetString(reason));
+	uid = new string(GetString(streamUID));
 	logic.ReportBroadcastStreamConnectionEnded(uid, reasonText, mirror, requestNumber);
 }
 
@@ -360,9 +360,9 @@ internal static unsafe void ForwardConnectionFailed(CRippingThreadContextImpl* c
 	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
 	string uid;
 	string mirror;
-	string status = new string(cba((ATL.CStringW*)httpStatus));
-	mirror = new string(cba((ATL.CStringW*)mirrorUrl));
-	uid = new string(cba((ATL.CStringW*)streamUID));
+	string status = new string(GetString(httpStatus));
+	mirror = new string(GetString(mirrorUrl));
+	uid = new string(GetString(streamUID));
 	logic.ReportBroadcastStreamConnectionFailed(uid, mirror, status, requestNumber);
 }
 
@@ -372,8 +372,8 @@ internal static unsafe void ForwardTagChanged(CRippingThreadContextImpl* context
 	string uid;
 	string tag;
 	Broadcast_TrackPosition position = ToManagedTrackPosition(pos);
-	tag = new string(cba((ATL.CStringW*)tagstring));
-	uid = new string(cba((ATL.CStringW*)streamUID));
+	tag = new string(GetString(tagstring));
+	uid = new string(GetString(streamUID));
 	logic.ReportBroadcastTagChanged(uid, tag, position, requestNumber);
 }
 
@@ -383,10 +383,10 @@ internal static unsafe void ForwardTrackCutBegin(CRippingThreadContextImpl* cont
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
-	string qualityText = new string(cba((ATL.CStringW*)quality));
+	string qualityText = new string(GetString(quality));
 	position = ToManagedTrackPosition(pos);
-	song = new string(cba((ATL.CStringW*)songId));
-	stream = new string(cba((ATL.CStringW*)streamId));
+	song = new string(GetString(songId));
+	stream = new string(GetString(streamId));
 	logic.ReportBroadcastTrackCutBegin(stream, song, position, qualityText, silenceQualityThresholdLevel, requestNumber);
 }
 
@@ -396,10 +396,10 @@ internal static unsafe void ForwardTrackCutEnd(CRippingThreadContextImpl* contex
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
-	string qualityText = new string(cba((ATL.CStringW*)quality));
+	string qualityText = new string(GetString(quality));
 	position = ToManagedTrackPosition(pos);
-	song = new string(cba((ATL.CStringW*)songId));
-	stream = new string(cba((ATL.CStringW*)streamId));
+	song = new string(GetString(songId));
+	stream = new string(GetString(streamId));
 	logic.ReportBroadcastTrackCutEnd(stream, song, position, qualityText, silenceQualityThresholdLevel, requestNumber);
 }
 
@@ -409,10 +409,10 @@ internal static unsafe void ForwardCutEndFailed(CRippingThreadContextImpl* conte
 	string stream;
 	string song;
 	string itemId;
-	string wishlistUid = new string(cba((ATL.CStringW*)medialoadItemWishlistUid));
-	itemId = new string(cba((ATL.CStringW*)medialoadItemId));
-	song = new string(cba((ATL.CStringW*)songId));
-	stream = new string(cba((ATL.CStringW*)streamId));
+	string wishlistUid = new string(GetString(medialoadItemWishlistUid));
+	itemId = new string(GetString(medialoadItemId));
+	song = new string(GetString(songId));
+	stream = new string(GetString(streamId));
 	logic.ReportCutEndFailed(stream, song, itemId, wishlistUid);
 }
 
@@ -514,17 +514,17 @@ internal static unsafe hq* InitContextConfigRoot(hq* root)
 
 internal static unsafe void DestroyTrackPosition(BroadcastTrackPosition* position)
 {
-	cbd((ATL.CStringW*)position);
+	dtor((ATL.CStringW*)position);
 }
 
 internal static unsafe void DestroyShoutcastTrackEndEvent(BroadcastTrackEnd_Shoutcast_Event* endEvent)
 {
-	bjo((BroadcastTrackEvent_Base*)endEvent);
+	dtor((BroadcastTrackEvent_Base*)endEvent);
 }
 
 internal static unsafe void DestroyFingerprintTrackEndEvent(BroadcastTrackEnd_Fingerprint_Event* endEvent)
 {
-	bjo((BroadcastTrackEvent_Base*)endEvent);
+	dtor((BroadcastTrackEvent_Base*)endEvent);
 }
 
 internal static unsafe int GetMirrorCount(CCutTrackDataInfo* info)
@@ -555,7 +555,7 @@ internal static unsafe bool GetNextMirror(CCutTrackDataInfo* info, ATL.CStringW*
 		*(int*)position = *(int*)node;
 		// The mirror string sits 8 bytes into the list node.
 		value = (ATL.CStringW*)((nint)node + 8);
-		cbc(mirror, value);
+		AssignCString(mirror, value);
 		result = true;
 	} else {
 		result = false;
@@ -593,7 +593,7 @@ internal static unsafe void EmptyRipperHandler(CRipperBase* ripper)
 
 internal static unsafe uint GetServerKey(CRipperBase* ripper)
 {
-	uint key = ckb(*(int*)((nint)ripper + 252));
+	uint key = HashServerInfo(*(int*)((nint)ripper + 252));
 	return key;
 }
 
@@ -640,7 +640,7 @@ internal static unsafe int SupportsRipping(CRipperBase* ripper)
 
 internal static int GetGlobalValue()
 {
-	int value = bxw();
+	int value = ReadGlobalValue();
 	return value;
 }
 
@@ -683,7 +683,7 @@ internal static unsafe void DeleteFileWithRetry(CRipperBase* ripper, ATL.CString
 		if (!FileExists(filePath)) {
 			break;
 		}
-		char* path = cba((ATL.CStringW*)filePath);
+		char* path = GetString(filePath);
 		if (DeleteFileW(path) == 0) {
 			Sleep(20u);
 		} else {
@@ -804,12 +804,12 @@ internal static unsafe void FreeAssoc(ht* map, ht.CAssoc* assoc)
 {
 	// The freed node goes to the front of the free list at offset 16, and the count at offset 12
 	// drops by one; when it reaches zero, the whole map storage is released.
-	cbd((ATL.CStringW*)assoc);
+	dtor((ATL.CStringW*)assoc);
 	*(int*)((nint)assoc + 8) = *(int*)((nint)map + 16);
 	*(int*)((nint)map + 16) = (int)assoc;
 	*(int*)((nint)map + 12) = *(int*)((nint)map + 12) - 1;
 	if (*(int*)((nint)map + 12) == 0) {
-		bok(map);
+		FreeMapStorage(map);
 	}
 }
 
@@ -829,9 +829,9 @@ internal static unsafe int CompareElements(ATL.CStringW* pElement1, char** pElem
 	}
 	text = (char*)*(int*)pElement2;
 	int equal;
-	// A zero result from cbp is treated as a match, so the method returns 1 for a match and 0
-	// otherwise.
-	if (cbp(pElement1, text) == 0) {
+	// A zero result from CompareCString is treated as a match, so the method returns 1 for a match
+	// and 0 otherwise.
+	if (CompareCString(pElement1, text) == 0) {
 		equal = 1;
 	} else {
 		equal = 0;
@@ -881,7 +881,7 @@ internal static unsafe void SerializeCutTracks(CArchive* ar, CCutTrack* pElement
 				chunk = 16777215u;
 			}
 			writeChunk = chunk;
-			ciw(ar, (void*)writeCursor, writeChunk * 128u);
+			ArchiveWrite(ar, (void*)writeCursor, writeChunk * 128u);
 			writeRemaining = writeRemaining - writeChunk;
 			writeCursor = (CCutTrack*)((nint)writeCursor + (int)(writeChunk * 128u));
 		}
@@ -897,7 +897,7 @@ internal static unsafe void SerializeCutTracks(CArchive* ar, CCutTrack* pElement
 			}
 			readChunk = chunk;
 			readBytes = readChunk * 128u;
-			bytesRead = civ(ar, (void*)readCursor, readBytes);
+			bytesRead = ArchiveRead(ar, (void*)readCursor, readBytes);
 			// A short read throws an archive exception instead of leaving elements half filled.
 			if (bytesRead != readBytes) {
 				AfxThrowArchiveException(3, 0);
@@ -947,7 +947,7 @@ internal static unsafe void SerializeFingerprintEvents(CArchive* ar, BroadcastTr
 				chunk = 536870911u;
 			}
 			writeChunk = chunk;
-			ciw(ar, (void*)writeCursor, writeChunk * 4u);
+			ArchiveWrite(ar, (void*)writeCursor, writeChunk * 4u);
 			writeRemaining = writeRemaining - writeChunk;
 			writeCursor = (BroadcastTrackBegin_Fingerprint_Event**)((nint)writeCursor + (int)(writeChunk * 4u));
 		}
@@ -963,7 +963,7 @@ internal static unsafe void SerializeFingerprintEvents(CArchive* ar, BroadcastTr
 			}
 			readChunk = chunk;
 			readBytes = readChunk * 4u;
-			bytesRead = civ(ar, (void*)readCursor, readBytes);
+			bytesRead = ArchiveRead(ar, (void*)readCursor, readBytes);
 			if (bytesRead != readBytes) {
 				AfxThrowArchiveException(3, 0);
 			}
@@ -975,7 +975,7 @@ internal static unsafe void SerializeFingerprintEvents(CArchive* ar, BroadcastTr
 
 internal static unsafe void DestroySingleLock(CSingleLock* singleLock)
 {
-	ckc(singleLock);
+	dtor(singleLock);
 }
 
 }

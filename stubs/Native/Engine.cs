@@ -100,8 +100,8 @@ internal unsafe partial class Module1
 	{
 		CRipperBase* ripper = (CRipperBase*)@new((uint)sizeof(CRipperBase));
 		CServerInfo* info = (CServerInfo*)@new((uint)sizeof(CServerInfo));
-		cbc(&info->uid, &serverInfo->uid);
-		cbc(&info->recordingJobComment, &serverInfo->recordingJobComment);
+		AssignCString(&info->uid, &serverInfo->uid);
+		AssignCString(&info->recordingJobComment, &serverInfo->recordingJobComment);
 		ripper->serverInfo = (int)info;
 		ripper->ripperId = ++manager->rippersStarted;
 		ripper->ripMode = ripMode;
@@ -127,13 +127,13 @@ internal unsafe partial class Module1
 
 	internal static void SetRecordingJobComment(CServerInfo* serverInfo, CStringW* comment)
 	{
-		cbc(&serverInfo->recordingJobComment, comment);
+		AssignCString(&serverInfo->recordingJobComment, comment);
 	}
 
 	internal static void DestroyServerInfo(CServerInfo* serverInfo)
 	{
-		cbd(&serverInfo->uid);
-		cbd(&serverInfo->recordingJobComment);
+		dtor(&serverInfo->uid);
+		dtor(&serverInfo->recordingJobComment);
 		delete(serverInfo, (uint)sizeof(CServerInfo));
 	}
 

@@ -48,7 +48,7 @@ internal unsafe partial class Module1
 	internal static int s_crashReports;
 
 	/// <summary>CString::GetString: the characters, or an empty string when none are set.</summary>
-	internal static char* cba(CStringW* s)
+	internal static char* GetString(CStringW* s)
 	{
 		char* text = (char*)*(int*)s;
 		if (text == null && s_emptyString == null)
@@ -61,7 +61,7 @@ internal unsafe partial class Module1
 	/// <summary>Sets a CString to a copy of the text, in a buffer on the native heap.</summary>
 	internal static void SetCString(CStringW* s, string text)
 	{
-		cbd(s);
+		dtor(s);
 		char* buffer = (char*)@new((uint)(text.Length + 1) * 2u);
 		for (int i = 0; i < text.Length; i++)
 		{
@@ -71,34 +71,34 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CString assignment.</summary>
-	internal static CStringW* cbc(CStringW* dst, CStringW* src)
+	internal static CStringW* AssignCString(CStringW* dst, CStringW* src)
 	{
-		SetCString(dst, new string(cba(src)));
+		SetCString(dst, new string(GetString(src)));
 		return dst;
 	}
 
 	/// <summary>CString destructor: frees the buffer.</summary>
-	internal static void cbd(CStringW* s)
+	internal static void dtor(CStringW* s)
 	{
 		delete((void*)*(int*)s);
 		*(int*)s = 0;
 	}
 
 	/// <summary>CString::Compare: ordinal, 0 on a match.</summary>
-	internal static int cbp(CStringW* s, char* text)
+	internal static int CompareCString(CStringW* s, char* text)
 	{
-		return Math.Sign(string.CompareOrdinal(new string(cba(s)), new string(text)));
+		return Math.Sign(string.CompareOrdinal(new string(GetString(s)), new string(text)));
 	}
 
 	/// <summary>Destroys a track event's strings.</summary>
-	internal static void bjo(BroadcastTrackEvent_Base* e)
+	internal static void dtor(BroadcastTrackEvent_Base* e)
 	{
-		cbd(&e->streamUID);
-		cbd(&e->songUID);
+		dtor(&e->streamUID);
+		dtor(&e->songUID);
 	}
 
 	/// <summary>CMap::RemoveAll's storage release: the hash table goes and the free list empties.</summary>
-	internal static void bok(ht* map)
+	internal static void FreeMapStorage(ht* map)
 	{
 		delete((void*)map->m_pHashTable);
 		map->m_pHashTable = 0;
@@ -106,10 +106,10 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>The hash key of a server info: a hash of its UID.</summary>
-	internal static uint ckb(int serverInfo)
+	internal static uint HashServerInfo(int serverInfo)
 	{
 		uint key = 0;
-		for (char* c = cba(&((CServerInfo*)serverInfo)->uid); *c != 0; c++)
+		for (char* c = GetString(&((CServerInfo*)serverInfo)->uid); *c != 0; c++)
 		{
 			key = key * 33u + *c;
 		}
@@ -117,7 +117,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CArchive::Write into the memory buffer, which grows as needed.</summary>
-	internal static void ciw(CArchive* ar, void* data, uint count)
+	internal static void ArchiveWrite(CArchive* ar, void* data, uint count)
 	{
 		if (ar->length + count > ar->capacity)
 		{
@@ -133,7 +133,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CArchive::Read from the memory buffer: returns how many bytes were there.</summary>
-	internal static uint civ(CArchive* ar, void* data, uint count)
+	internal static uint ArchiveRead(CArchive* ar, void* data, uint count)
 	{
 		uint read = Math.Min(count, ar->length - ar->position);
 		Buffer.MemoryCopy((byte*)ar->buffer + ar->position, data, count, read);
@@ -142,24 +142,24 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CSingleLock destructor: releases the lock if it is held.</summary>
-	internal static void ckc(CSingleLock* singleLock)
+	internal static void dtor(CSingleLock* singleLock)
 	{
 		singleLock->m_bAcquired = 0;
 	}
 
 	/// <summary>CWinApp::ProcessWndProcException: the exception is not handled here.</summary>
-	internal static int chs(CException* exception, tagMSG* pMsg)
+	internal static int BaseProcessWndProcException(CException* exception, tagMSG* pMsg)
 	{
 		return 0;
 	}
 
 	/// <summary>CWinApp destructor: this application object holds nothing to release.</summary>
-	internal static void cht(CWinApp* app)
+	internal static void dtor(CWinApp* app)
 	{
 	}
 
 	/// <summary>The module's global value, which nothing sets here.</summary>
-	internal static int bxw()
+	internal static int ReadGlobalValue()
 	{
 		return 0;
 	}
@@ -228,7 +228,7 @@ internal unsafe partial class Module1
 
 	internal static bool FileExists(CStringW* path)
 	{
-		return File.Exists(new string(cba(path)));
+		return File.Exists(new string(GetString(path)));
 	}
 
 	internal static void Sleep(uint milliseconds)

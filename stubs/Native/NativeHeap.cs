@@ -68,7 +68,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void* axf(uint size)
+	internal static void* AllocateLargeBlock(uint size)
 	{
 		return @new(size);
 	}
@@ -100,7 +100,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>std::_Xlength_error: the requested element count is too large.</summary>
-	internal static void axe()
+	internal static void _Xlength_error()
 	{
 		throw new ArgumentOutOfRangeException("_Count", "vector<T> too long");
 	}

@@ -63,7 +63,7 @@ namespace RipperDll.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				Assert.True(Module1.GetNextMirror(info, mirror));
-				walk.Add(new string(Module1.cba(mirror)));
+				walk.Add(new string(Module1.GetString(mirror)));
 			}
 			Assert.Equal(new[] { "http://a", "http://b", "http://a" }, walk);
 		}
@@ -80,7 +80,7 @@ namespace RipperDll.Tests
 			}
 			else
 			{
-				*(int*)s = (int)Module1.cba(RecordingTests.Text(text));
+				*(int*)s = (int)Module1.GetString(RecordingTests.Text(text));
 			}
 			*(int*)((byte*)s + 16) = text.Length;
 			*(int*)((byte*)s + 20) = capacity;
@@ -101,7 +101,7 @@ namespace RipperDll.Tests
 			}
 
 			var element = (int*)Module1.@new(4);
-			*element = (int)Module1.cba(RecordingTests.Text("x"));
+			*element = (int)Module1.GetString(RecordingTests.Text("x"));
 			Assert.Equal(1, Module1.CompareElements(RecordingTests.Text("x"), (char**)element));
 			Assert.Equal(0, Module1.CompareElements(RecordingTests.Text("y"), (char**)element));
 			Assert.Throws<ArgumentException>(() => Module1.CompareElements(null, (char**)element));

@@ -41,7 +41,7 @@ namespace RipperDll.Tests
 				start.Start();
 				var ripper = (CRipperBase*)RecordingTests.Native(wrapper, "m_pRipper");
 				Assert.Equal(start.Mode, (uint)Module1.GetRipperMode(ripper));
-				Assert.Equal("stream-1", new string(Module1.cba(&Module1.GetServerInfo(ripper)->uid)));
+				Assert.Equal("stream-1", new string(Module1.GetString(&Module1.GetServerInfo(ripper)->uid)));
 				Assert.Equal("OnRipperStarted", logic.Calls[0].Key);
 				Assert.Equal(start.Args, logic.Last(start.Report));
 			}
@@ -118,7 +118,7 @@ namespace RipperDll.Tests
 				Assert.Equal(expected, native->recognitionResult);
 			}
 			var baseEvent = (BroadcastTrackEvent_Base*)native;
-			Assert.Equal(("stream-3", "song-3"), (new string(Module1.cba(&baseEvent->streamUID)), new string(Module1.cba(&baseEvent->songUID))));
+			Assert.Equal(("stream-3", "song-3"), (new string(Module1.GetString(&baseEvent->streamUID)), new string(Module1.GetString(&baseEvent->songUID))));
 			Assert.True(native->isHiddenDueSilenceDetection && native->fingerprintCuttingenabled);
 		}
 	}

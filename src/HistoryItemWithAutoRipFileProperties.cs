@@ -22,16 +22,16 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 		m_pFileProp = pFileProp;
 		// Each string is copied into managed memory, so the history entry stays usable after the
 		// native properties are freed.
-		base.StreamUID = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->streamUID));
-		base.Artist = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->artist));
-		base.Title = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->title));
-		base.FilePath = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->filePath));
+		base.StreamUID = new string((sbyte*)Module1.c_str(&pFileProp->streamUID));
+		base.Artist = new string((sbyte*)Module1.c_str(&pFileProp->artist));
+		base.Title = new string((sbyte*)Module1.c_str(&pFileProp->title));
+		base.FilePath = new string((sbyte*)Module1.c_str(&pFileProp->filePath));
 		base.PlayOnly = listenOnly;
 		base.StartTime = pFileProp->streamStartTime;
-		base.SongUID = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->songUID));
+		base.SongUID = new string((sbyte*)Module1.c_str(&pFileProp->songUID));
 		base.Length = pFileProp->length;
 		base.IstrackFromContinuousRipping = isFromContinous;
-		base.TrackOccurrenceUID = new string((sbyte*)Module1.Tomb_stone_c_str(&pFileProp->trackOccurrenceUID));
+		base.TrackOccurrenceUID = new string((sbyte*)Module1.c_str(&pFileProp->trackOccurrenceUID));
 		// Tracks from continuous recording are always marked as realigned. Other tracks keep the
 		// default until the post-processing queue updates them.
 		if (isFromContinous == flag)

@@ -56,11 +56,11 @@ internal static unsafe gr* InitGcRootGr(gr* root)
 	return root;
 }
 
-internal static unsafe std.gt* AllocateElements(std.gs* allocator, uint _Count)
+internal static unsafe std.element* AllocateElements(std.allocator* allocator, uint _Count)
 {
 	uint byteCount;
 	void* memory;
-	std.gt* result;
+	std.element* result;
 	// 357913941 is the largest count whose size at 12 bytes per element still fits in 32 bits
 	// (357913941 * 12 = 4294967292); any larger count is refused before the multiply can wrap.
 	if (_Count > 357913941u) {
@@ -77,7 +77,7 @@ internal static unsafe std.gt* AllocateElements(std.gs* allocator, uint _Count)
 		// A zero count yields a null pointer rather than a zero-byte block.
 		memory = null;
 	}
-	result = (std.gt*)memory;
+	result = (std.element*)memory;
 	return result;
 }
 
@@ -164,21 +164,21 @@ internal static unsafe bool GetFixedFalseSetting(CRippingThreadContextImpl* cont
 
 internal static unsafe int GetStopIfTrackIsLongerThan(CRippingThreadContextImpl* context)
 {
-	int value = GetContextConfig((hq*)((nint)context + 4)).StopIfTrackIsLongerThan;
+	int value = GetContextConfig((ContextConfigRoot*)((nint)context + 4)).StopIfTrackIsLongerThan;
 	return value;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static unsafe bool GetStopIfTrackIsTooLong(CRippingThreadContextImpl* context)
 {
-	bool value = GetContextConfig((hq*)((nint)context + 4)).StopIfTrackIsTooLong;
+	bool value = GetContextConfig((ContextConfigRoot*)((nint)context + 4)).StopIfTrackIsTooLong;
 	return value;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static unsafe bool GetStopIfStationIsFarEast(CRippingThreadContextImpl* context)
 {
-	bool value = GetContextConfig((hq*)((nint)context + 4)).StopIfStationIsFarEast;
+	bool value = GetContextConfig((ContextConfigRoot*)((nint)context + 4)).StopIfStationIsFarEast;
 	return value;
 }
 
@@ -186,8 +186,8 @@ internal static unsafe void ForwardRipperStopped(CRippingThreadContextImpl* cont
 {
 	// Events are dropped while no business logic has been set on the handle at offset 8; only some
 	// forwarders check this, and the others assume a target is present.
-	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
-		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	if (PeekBusinessLogic((BusinessLogicRoot*)((nint)context + 8)) != null) {
+		IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 		string uid = new string(GetString(streamUid));
 		logic.OnRipperStopped(uid, (int)stopCode);
 	}
@@ -195,8 +195,8 @@ internal static unsafe void ForwardRipperStopped(CRippingThreadContextImpl* cont
 
 internal static unsafe void ForwardRipperStarted(CRippingThreadContextImpl* context, ATL.CStringW* streamUid)
 {
-	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
-		IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	if (PeekBusinessLogic((BusinessLogicRoot*)((nint)context + 8)) != null) {
+		IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 		string uid = new string(GetString(streamUid));
 		logic.OnRipperStarted(uid);
 	}
@@ -206,7 +206,7 @@ internal static unsafe void ForwardFailedServer(CRippingThreadContextImpl* conte
 {
 	// No null check here, unlike the started and stopped events, so a missing target fails at the
 	// call.
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUid));
 	logic.AddFailedServer(uid);
 }
@@ -214,7 +214,7 @@ internal static unsafe void ForwardFailedServer(CRippingThreadContextImpl* conte
 internal static unsafe void ForwardContinuousRippingEnd(CRippingThreadContextImpl* context, AudioCutterCore.ACStreamParams* @params, ATL.CStringW* streamUID, ATL.CStringW* filePath, long startTime, long endTime)
 {
 	ContinuousTrackEndInfo info = null;
-	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
+	if (PeekBusinessLogic((BusinessLogicRoot*)((nint)context + 8)) != null) {
 		info = new ContinuousTrackEndInfo();
 		// Each field is read at a fixed byte offset into the native stream parameters; the offsets
 		// must match that struct's layout exactly.
@@ -233,14 +233,14 @@ internal static unsafe void ForwardContinuousRippingEnd(CRippingThreadContextImp
 		info.streamType = (ContinuousTrackEndInfo.StreamType)(*(int*)@params);
 		info.streamuid = new string(GetString(streamUID));
 		info.year = new string(GetString((ATL.CStringW*)((nint)@params + 40)));
-		GetBusinessLogic((hp*)((nint)context + 8)).OnContinousRippingEnd(info);
+		GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8)).OnContinousRippingEnd(info);
 	}
 }
 
 internal static unsafe void ForwardMp3Buffer(CRippingThreadContextImpl* context, MP3_BUFFER* pMp3Buff)
 {
-	if (PeekBusinessLogic((hp*)((nint)context + 8)) != null) {
-		IManagedRadioBussinessLogic managedLogic = GetBusinessLogic((hp*)((nint)context + 8)).ManagedRadioBussinessLogic;
+	if (PeekBusinessLogic((BusinessLogicRoot*)((nint)context + 8)) != null) {
+		IManagedRadioBussinessLogic managedLogic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8)).ManagedRadioBussinessLogic;
 		IntPtr buffer = new IntPtr((void*)pMp3Buff);
 		managedLogic.PlayMp3Buffer(buffer);
 	}
@@ -248,7 +248,7 @@ internal static unsafe void ForwardMp3Buffer(CRippingThreadContextImpl* context,
 
 internal static unsafe void ForwardRipModeChanged(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool isRecording, [MarshalAs(UnmanagedType.U1)] bool isContinous, [MarshalAs(UnmanagedType.U1)] bool isPlaying)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUID));
 	logic.UpdateRipModeChanged(uid, isRecording, isContinous, isPlaying);
 }
@@ -262,21 +262,21 @@ internal static unsafe void ForwardTrackName(CRippingThreadContextImpl* context,
 	track.title = new string(GetString((ATL.CStringW*)((nint)cutTrack + 116)));
 	track.songId = new string(GetString((ATL.CStringW*)((nint)cutTrack + 80)));
 	track.isContinous = isContinous;
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUid));
 	logic.UpdateTrackName(uid, track);
 }
 
 internal static unsafe void ForwardServerStatus(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, int status)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUID));
 	logic.UpdateServerStatus(uid, status);
 }
 
 internal static unsafe void ForwardJustStartedState(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, [MarshalAs(UnmanagedType.U1)] bool justStatrted)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUID));
 	logic.UpdateJustStartedState(uid, justStatrted);
 }
@@ -287,7 +287,7 @@ internal static unsafe void ForwardDownloadedBytes(CRippingThreadContextImpl* co
 	// Widened through ulong so the unsigned 32-bit count stays positive in the long passed on; for
 	// example, 4000000000 stays 4000000000.
 	ulong bytes = dwnDytes;
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	uid = new string(GetString(streamUID));
 	logic.UpdateDownloadedBytes(uid, (long)bytes);
 }
@@ -304,14 +304,14 @@ internal static unsafe void ForwardRecordState(CRippingThreadContextImpl* contex
 	} else if (GetHiRipMode(ripMode) == 4 || GetHiRipMode(ripMode) == 8) {
 		ripType = eRecordRipType.eRecordRipType_Manual;
 	}
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUid));
 	logic.ReportRecordState(uid, ripType, start);
 }
 
 internal static unsafe void ForwardPlayState(CRippingThreadContextImpl* context, ATL.CStringW* streamUid, [MarshalAs(UnmanagedType.U1)] bool start)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid = new string(GetString(streamUid));
 	logic.ReportPlayState(uid, start);
 }
@@ -335,7 +335,7 @@ internal static unsafe Broadcast_TrackPosition ToManagedTrackPosition(BroadcastT
 
 internal static unsafe void ForwardConnectionSucceeded(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* mirrorUrl, ATL.CStringW* icyHeader, ulong timeStamp, [MarshalAs(UnmanagedType.U1)] bool isWishHunting, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid;
 	string mirror;
 	string header = new string(GetString(icyHeader));
@@ -346,7 +346,7 @@ internal static unsafe void ForwardConnectionSucceeded(CRippingThreadContextImpl
 
 internal static unsafe void ForwardConnectionEnded(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* reason, ATL.CStringW* mirrorUrl, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid;
 	string reasonText;
 	string mirror = new string(GetString(mirrorUrl));
@@ -357,7 +357,7 @@ internal static unsafe void ForwardConnectionEnded(CRippingThreadContextImpl* co
 
 internal static unsafe void ForwardConnectionFailed(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* mirrorUrl, ATL.CStringW* httpStatus, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid;
 	string mirror;
 	string status = new string(GetString(httpStatus));
@@ -368,7 +368,7 @@ internal static unsafe void ForwardConnectionFailed(CRippingThreadContextImpl* c
 
 internal static unsafe void ForwardTagChanged(CRippingThreadContextImpl* context, ATL.CStringW* streamUID, ATL.CStringW* tagstring, BroadcastTrackPosition* pos, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string uid;
 	string tag;
 	Broadcast_TrackPosition position = ToManagedTrackPosition(pos);
@@ -379,7 +379,7 @@ internal static unsafe void ForwardTagChanged(CRippingThreadContextImpl* context
 
 internal static unsafe void ForwardTrackCutBegin(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, BroadcastTrackPosition* pos, ATL.CStringW* quality, int silenceQualityThresholdLevel, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
@@ -392,7 +392,7 @@ internal static unsafe void ForwardTrackCutBegin(CRippingThreadContextImpl* cont
 
 internal static unsafe void ForwardTrackCutEnd(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, BroadcastTrackPosition* pos, ATL.CStringW* quality, int silenceQualityThresholdLevel, int requestNumber)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string stream;
 	string song;
 	Broadcast_TrackPosition position;
@@ -405,7 +405,7 @@ internal static unsafe void ForwardTrackCutEnd(CRippingThreadContextImpl* contex
 
 internal static unsafe void ForwardCutEndFailed(CRippingThreadContextImpl* context, ATL.CStringW* streamId, ATL.CStringW* songId, ATL.CStringW* medialoadItemId, ATL.CStringW* medialoadItemWishlistUid)
 {
-	IRadioBussinessLogic logic = GetBusinessLogic((hp*)((nint)context + 8));
+	IRadioBussinessLogic logic = GetBusinessLogic((BusinessLogicRoot*)((nint)context + 8));
 	string stream;
 	string song;
 	string itemId;
@@ -417,7 +417,7 @@ internal static unsafe void ForwardCutEndFailed(CRippingThreadContextImpl* conte
 }
 
 [SecuritySafeCriticalAttribute()]
-internal static unsafe IRadioBussinessLogic GetBusinessLogic(hp* root)
+internal static unsafe IRadioBussinessLogic GetBusinessLogic(BusinessLogicRoot* root)
 {
 	IRadioBussinessLogic logic;
 	// Get and Peek do the same thing and both return null when no target is set; callers use Peek
@@ -429,7 +429,7 @@ internal static unsafe IRadioBussinessLogic GetBusinessLogic(hp* root)
 }
 
 [SecuritySafeCritical()]
-internal static unsafe IRadioBussinessLogic PeekBusinessLogic(hp* root)
+internal static unsafe IRadioBussinessLogic PeekBusinessLogic(BusinessLogicRoot* root)
 {
 	IRadioBussinessLogic logic;
 	nint handlePtr = new IntPtr(*(int*)root);
@@ -440,9 +440,9 @@ internal static unsafe IRadioBussinessLogic PeekBusinessLogic(hp* root)
 
 [SecurityCriticalAttribute()]
 [DebuggerStepThrough()]
-internal static unsafe hp* SetBusinessLogic(hp* root, IRadioBussinessLogic logic)
+internal static unsafe BusinessLogicRoot* SetBusinessLogic(BusinessLogicRoot* root, IRadioBussinessLogic logic)
 {
-	hp* result;
+	BusinessLogicRoot* result;
 	nint handlePtr = new IntPtr(*(int*)root);
 	GCHandle handle = (GCHandle)handlePtr;
 	// Replaces the target of the existing handle in place; the handle value stored in the slot
@@ -454,7 +454,7 @@ internal static unsafe hp* SetBusinessLogic(hp* root, IRadioBussinessLogic logic
 
 [DebuggerStepThroughAttribute()]
 [SecurityCriticalAttribute()]
-internal static unsafe void FreeBusinessLogicRoot(hp* root)
+internal static unsafe void FreeBusinessLogicRoot(BusinessLogicRoot* root)
 {
 	nint handlePtr = new IntPtr(*(int*)root);
 	GCHandle handle = (GCHandle)handlePtr;
@@ -464,7 +464,7 @@ internal static unsafe void FreeBusinessLogicRoot(hp* root)
 
 [SecuritySafeCriticalAttribute()]
 [DebuggerStepThroughAttribute()]
-internal static unsafe hp* InitBusinessLogicRoot(hp* root)
+internal static unsafe BusinessLogicRoot* InitBusinessLogicRoot(BusinessLogicRoot* root)
 {
 	IntPtr handle = (nint)GCHandle.Alloc(null);
 	*(int*)root = handle.ToInt32();
@@ -472,7 +472,7 @@ internal static unsafe hp* InitBusinessLogicRoot(hp* root)
 }
 
 [SecuritySafeCritical()]
-internal static unsafe RippingContextConfig GetContextConfig(hq* root)
+internal static unsafe RippingContextConfig GetContextConfig(ContextConfigRoot* root)
 {
 	RippingContextConfig config;
 	nint handlePtr = new IntPtr(*(int*)root);
@@ -483,9 +483,9 @@ internal static unsafe RippingContextConfig GetContextConfig(hq* root)
 
 [DebuggerStepThrough()]
 [SecurityCritical()]
-internal static unsafe hq* SetContextConfig(hq* root, RippingContextConfig config)
+internal static unsafe ContextConfigRoot* SetContextConfig(ContextConfigRoot* root, RippingContextConfig config)
 {
-	hq* result;
+	ContextConfigRoot* result;
 	nint handlePtr = new IntPtr(*(int*)root);
 	GCHandle handle = (GCHandle)handlePtr;
 	handle.Target = config;
@@ -495,7 +495,7 @@ internal static unsafe hq* SetContextConfig(hq* root, RippingContextConfig confi
 
 [SecurityCritical()]
 [DebuggerStepThrough()]
-internal static unsafe void FreeContextConfigRoot(hq* root)
+internal static unsafe void FreeContextConfigRoot(ContextConfigRoot* root)
 {
 	nint handlePtr = new IntPtr(*(int*)root);
 	GCHandle handle = (GCHandle)handlePtr;
@@ -505,7 +505,7 @@ internal static unsafe void FreeContextConfigRoot(hq* root)
 
 [SecuritySafeCritical()]
 [DebuggerStepThrough()]
-internal static unsafe hq* InitContextConfigRoot(hq* root)
+internal static unsafe ContextConfigRoot* InitContextConfigRoot(ContextConfigRoot* root)
 {
 	IntPtr handle = (nint)GCHandle.Alloc(null);
 	*(int*)root = handle.ToInt32();
@@ -732,7 +732,7 @@ internal static unsafe void OnTrackEnd(CRipperBase* ripper, BroadcastTrackEndEve
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static unsafe bool StringEquals(std.bi* text, char* _Ptr)
+internal static unsafe bool StringEquals(std.wstring* text, char* _Ptr)
 {
 	uint remaining;
 	char* end = _Ptr;
@@ -800,7 +800,7 @@ internal static unsafe bool StringEquals(std.bi* text, char* _Ptr)
 	return result;
 }
 
-internal static unsafe void FreeAssoc(ht* map, ht.CAssoc* assoc)
+internal static unsafe void FreeAssoc(CStringMap* map, CStringMap.CAssoc* assoc)
 {
 	// The freed node goes to the front of the free list at offset 16, and the count at offset 12
 	// drops by one; when it reaches zero, the whole map storage is released.

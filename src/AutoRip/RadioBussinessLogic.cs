@@ -45,8 +45,8 @@ namespace AutoRip
 			pTormeraManager = (ITormeraManager*)tormeraInterfaces.getTormeraManager().ToPointer();
 			m_pRipperDlg = Module1.new_CRipPage();
 			pRipContext = Module1.new_CRippingThreadContextImpl();
-			Module1.SetContextConfig(Module1.InitContextConfigRoot((hq*)((nint)pRipContext + 4)), new RippingContextConfig());
-			Module1.SetBusinessLogic(Module1.InitBusinessLogicRoot((hp*)((nint)pRipContext + 8)), bsLogic);
+			Module1.SetContextConfig(Module1.InitContextConfigRoot((ContextConfigRoot*)((nint)pRipContext + 4)), new RippingContextConfig());
+			Module1.SetBusinessLogic(Module1.InitBusinessLogicRoot((BusinessLogicRoot*)((nint)pRipContext + 8)), bsLogic);
 			Module1.SetTrackDoneCallback(OnTrackDone);
 			bsLogic.RipManager = new RipManagerWrapper(pTormeraManager, (IRippingThreadContext*)pRipContext, bsLogic);
 		}

@@ -175,7 +175,7 @@ internal unsafe partial class Module1
 		return config->stopIfStationIsFarEast;
 	}
 
-	internal static byte* Tomb_stone_c_str(Tomb_stone* s)
+	internal static byte* c_str(std.@string* s)
 	{
 		return (byte*)*(int*)s;
 	}
@@ -190,7 +190,7 @@ internal unsafe partial class Module1
 	/// <summary>Frees the buffers of the file properties' strings.</summary>
 	internal static void dtor(AutoRipFileProperties* properties)
 	{
-		Tomb_stone* strings = &properties->streamUID;
+		std.@string* strings = &properties->streamUID;
 		for (int i = 0; i < 6; i++)
 		{
 			delete((void*)*(int*)&strings[i]);

@@ -98,7 +98,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>CMap::RemoveAll's storage release: the hash table goes and the free list empties.</summary>
-	internal static void FreeMapStorage(ht* map)
+	internal static void FreeMapStorage(CStringMap* map)
 	{
 		delete((void*)map->m_pHashTable);
 		map->m_pHashTable = 0;

@@ -22,10 +22,10 @@ public struct BroadcastTrackBegin_Fingerprint_Event { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] public struct gp { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] public struct gq { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] public struct gr { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] public struct hp { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] public struct hq { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] public struct BusinessLogicRoot { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] public struct ContextConfigRoot { }
 
-/// <summary>vtable at 0, configuration root (hq) at 4, business-logic root (hp) at 8.</summary>
+/// <summary>vtable at 0, configuration root at 4, business-logic root at 8.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 12)] public struct CRippingThreadContextImpl { }
 
 [StructLayout(LayoutKind.Sequential, Size = 64)] public struct RSConfig { }
@@ -90,18 +90,15 @@ public struct MP3_BUFFER
 	[FieldOffset(4)] public int size;
 }
 
-/// <summary>A narrow string: a 4-byte pointer to a zero-terminated buffer.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 4)] public struct Tomb_stone { }
-
 [StructLayout(LayoutKind.Explicit, Size = 208)]
 public struct AutoRipFileProperties
 {
-	[FieldOffset(0)] public Tomb_stone streamUID;
-	[FieldOffset(4)] public Tomb_stone artist;
-	[FieldOffset(8)] public Tomb_stone title;
-	[FieldOffset(12)] public Tomb_stone filePath;
-	[FieldOffset(16)] public Tomb_stone songUID;
-	[FieldOffset(20)] public Tomb_stone trackOccurrenceUID;
+	[FieldOffset(0)] public std.@string streamUID;
+	[FieldOffset(4)] public std.@string artist;
+	[FieldOffset(8)] public std.@string title;
+	[FieldOffset(12)] public std.@string filePath;
+	[FieldOffset(16)] public std.@string songUID;
+	[FieldOffset(20)] public std.@string trackOccurrenceUID;
 	[FieldOffset(24)] public long streamStartTime;
 	[FieldOffset(32)] public int length;
 	[FieldOffset(36)] public bool hasRealignment;
@@ -151,9 +148,9 @@ public struct CSingleLock
 	[FieldOffset(8)] public int m_bAcquired;
 }
 
-/// <summary>A CMap: hash table at 4, count at 12, free list at 16.</summary>
+/// <summary>A CMap with CString keys: hash table at 4, count at 12, free list at 16.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 28)]
-public struct ht
+public struct CStringMap
 {
 	[FieldOffset(4)] public int m_pHashTable;
 
@@ -179,9 +176,11 @@ public struct CStringList
 namespace std
 {
 	/// <summary>A wide string: eight inline characters or a buffer pointer at 0, size at 16, capacity at 20.</summary>
-	[StructLayout(LayoutKind.Sequential, Size = 24)] public struct bi { }
-	public struct gs { }
-	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct gt { }
+	[StructLayout(LayoutKind.Sequential, Size = 24)] public struct wstring { }
+	/// <summary>A narrow string: here a 4-byte pointer to a zero-terminated buffer.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct @string { }
+	public struct allocator { }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct element { }
 }
 
 namespace AudioCutterCore

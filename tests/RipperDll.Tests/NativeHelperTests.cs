@@ -68,9 +68,9 @@ namespace RipperDll.Tests
 			Assert.Equal(new[] { "http://a", "http://b", "http://a" }, walk);
 		}
 
-		private static std.bi* WideString(string text, int capacity)
+		private static std.wstring* WideString(string text, int capacity)
 		{
-			var s = (std.bi*)Module1.@new(24);
+			var s = (std.wstring*)Module1.@new(24);
 			if (capacity < 8)
 			{
 				for (int i = 0; i < text.Length; i++)
@@ -90,7 +90,7 @@ namespace RipperDll.Tests
 		[Fact]
 		public void StringsCompareByLengthAndCharacters()
 		{
-			std.bi* inline = WideString("abc", 7), large = WideString("a longer text", 15);
+			std.wstring* inline = WideString("abc", 7), large = WideString("a longer text", 15);
 			fixed (char* abc = "abc", abd = "abd", ab = "ab", longer = "a longer text", longest = "a longer text!")
 			{
 				Assert.True(Module1.StringEquals(inline, abc));

@@ -178,7 +178,7 @@ namespace RipperDll.Tests
 				Assert.Equal(new object[] { "s1", expected[i], true }, logic.Last("ReportRecordState"));
 			}
 
-			Module1.SetBusinessLogic((hp*)((byte*)context + 8), null);
+			Module1.SetBusinessLogic((BusinessLogicRoot*)((byte*)context + 8), null);
 			logic.Calls.Clear();
 			Module1.ForwardRipperStarted(context, Text("s1"));
 			Module1.ForwardRipperStopped(context, Text("s1"), 0);

@@ -53,7 +53,7 @@ namespace RipperDll.Tests
 			Assert.False(Module1.IsLiveBlock(info));
 		}
 
-		private static void SetNarrow(Tomb_stone* s, string text)
+		private static void SetNarrow(std.@string* s, string text)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(text + "\0");
 			byte* buffer = (byte*)Module1.@new((uint)bytes.Length);

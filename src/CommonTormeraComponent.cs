@@ -10,9 +10,9 @@ internal class CommonTormeraComponent
 
 	public unsafe static void InitializeComponent(ITormeraSettings tormeraSettings)
 	{
-		int num = componentsCount;
+		int previousCount = componentsCount;
 		componentsCount = componentsCount + 1;
-		if (0 >= num)
+		if (0 >= previousCount)
 		{
 			Module1.xmlInitParser();
 			Module1.xmlCheckVersion(20631);

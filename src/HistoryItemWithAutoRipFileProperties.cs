@@ -17,7 +17,6 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 
 	public unsafe HistoryItemWithAutoRipFileProperties(AutoRipFileProperties* pFileProp, [MarshalAs(UnmanagedType.U1)] bool listenOnly, [MarshalAs(UnmanagedType.U1)] bool isFromContinous)
 	{
-		bool flag = true;
 		m_rippedFileData = null;
 		m_pFileProp = pFileProp;
 		// Each string is copied into managed memory, so the history entry stays usable after the
@@ -34,7 +33,7 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 		base.TrackOccurrenceUID = new string((sbyte*)Module1.c_str(&pFileProp->trackOccurrenceUID));
 		// Tracks from continuous recording are always marked as realigned. Other tracks keep the
 		// default until the post-processing queue updates them.
-		if (isFromContinous == flag)
+		if (isFromContinous)
 		{
 			base.HasRealignment = true;
 		}
@@ -73,8 +72,7 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 	/// </summary>
 	public unsafe AutoRipFileProperties* extractAutoRipFileProperties()
 	{
-		AutoRipFileProperties* result = m_pFileProp;
-		return result;
+		return m_pFileProp;
 	}
 
 	/// <summary>

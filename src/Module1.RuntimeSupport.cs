@@ -11,8 +11,7 @@ internal unsafe partial class Module1
 	[SecurityCritical]
 	internal static int _initatexit_app_domain()
 	{
-		bool deployed = true;
-		if (IsInAppDomain() == deployed)
+		if (IsInAppDomain())
 		{
 			IntPtr unmanagedBlock = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
 			// The start pointer is stored encoded, and begin equals end until the first handler is
@@ -43,15 +42,13 @@ internal unsafe partial class Module1
 	{
 		// A result of zero from the registry query counts as "set". Any nonzero result, such as a
 		// missing key, reads as false.
-		int num = QueryRegistryValue(new string(s_szRipperDebugKey), new string(s_szIsDebuggedValue), null);
-		return (((num == 0) ? 1 : 0)) != 0;
+		return QueryRegistryValue(new string(s_szRipperDebugKey), new string(s_szIsDebuggedValue), null) == 0;
 	}
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsAutomaticExceptionReportingEnabled()
 	{
-		int num = QueryRegistryValue(new string(s_szRipperDebugKey), new string(s_szIsExceptionReportingEnabled), null);
-		return (((num == 0) ? 1 : 0)) != 0;
+		return QueryRegistryValue(new string(s_szRipperDebugKey), new string(s_szIsExceptionReportingEnabled), null) == 0;
 	}
 
 	/// <summary>

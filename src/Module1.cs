@@ -829,8 +829,8 @@ internal static unsafe int CompareElements(ATL.CStringW* pElement1, char** pElem
 	}
 	text = (char*)*(int*)pElement2;
 	int equal;
-	// A zero result from CompareCString is treated as a match, so the method returns 1 for a match
-	// and 0 otherwise.
+	// A zero result from CompareCString is treated as a match, so the method returns 1 for a match and 0
+	// otherwise.
 	if (CompareCString(pElement1, text) == 0) {
 		equal = 1;
 	} else {

@@ -25,8 +25,7 @@ namespace AutoRip
 			{
 				theComponent = new AutoRipTormeraComponent();
 			}
-			AutoRipTormeraComponent autoRipTormeraComponent = theComponent;
-			return autoRipTormeraComponent;
+			return theComponent;
 		}
 
 		public override unsafe void setAudioCore(System.IntPtr audioCore)
@@ -57,8 +56,7 @@ namespace AutoRip
 
 		public IRadioBussinessLogic GetBussinessLogic()
 		{
-			IRadioBussinessLogic result = bussinessLogic;
-			return result;
+			return bussinessLogic;
 		}
 
 		private void StopOperations()

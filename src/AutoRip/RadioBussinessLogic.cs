@@ -116,10 +116,10 @@ namespace AutoRip
 		/// </summary>
 		public virtual unsafe void PlayMp3Buffer(IntPtr mp3Buffer)
 		{
-			MP3_BUFFER* ptr = (MP3_BUFFER*)mp3Buffer.ToPointer();
-			CWnd* ptr2 = (CWnd*)m_pRipperDlg;
+			MP3_BUFFER* pMp3Buff = (MP3_BUFFER*)mp3Buffer.ToPointer();
+			CWnd* pWnd = (CWnd*)m_pRipperDlg;
 			int value;
-			if (ptr2 == null)
+			if (pWnd == null)
 			{
 				value = 0;
 			}
@@ -127,22 +127,20 @@ namespace AutoRip
 			{
 				// Reads the window handle at byte offset 32 of the dialog object, and treats a
 				// null dialog as having no window.
-				value = *(int*)((byte*)ptr2 + 32);
+				value = *(int*)((byte*)pWnd + 32);
 			}
-			HWND__* ptr4 = (HWND__*)value;
-			if (ptr4 != null)
+			HWND__* hWnd = (HWND__*)value;
+			if (hWnd != null)
 			{
-				CRipPage* ptr5 = m_pRipperDlg;
-				uint wM_PLAY_MP3 = Module1.WM_PLAY_MP3;
-				HWND__* windowHandle = (HWND__*)(*(int*)((byte*)ptr5 + 32));
+				HWND__* windowHandle = (HWND__*)(*(int*)((byte*)m_pRipperDlg + 32));
 				// The pointer is passed as the message parameter. This cast is 32-bit only,
 				// matching the int read of the handle above.
-				Module1.PostMessageW(windowHandle, wM_PLAY_MP3, (uint)ptr, 0);
+				Module1.PostMessageW(windowHandle, Module1.WM_PLAY_MP3, (uint)pMp3Buff, 0);
 			}
-			else if (ptr != null)
+			else if (pMp3Buff != null)
 			{
-				Module1.dtor(ptr);
-				Module1.delete(ptr, 40u);
+				Module1.dtor(pMp3Buff);
+				Module1.delete(pMp3Buff, 40u);
 			}
 			GC.KeepAlive(this);
 		}

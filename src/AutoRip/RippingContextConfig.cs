@@ -35,9 +35,9 @@ namespace AutoRip
 			{
 				// The unsigned native limit is cast to int, so values above int.MaxValue become
 				// negative.
-				uint num = Module1.get_StopIfTrackIsLongerThan(Module1.get_StaticRippingContextConfig());
+				uint limit = Module1.get_StopIfTrackIsLongerThan(Module1.get_StaticRippingContextConfig());
 				GC.KeepAlive(this);
-				return (int)num;
+				return (int)limit;
 			}
 		}
 

@@ -45,36 +45,35 @@ namespace AutoRip
 
 		public virtual unsafe void StartManual([MarshalAs(UnmanagedType.U1)] bool countinous)
 		{
-			bool flag = true;
-			int rM_MANUAL;
-			CServerInfo* ptr = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
+			int ripModeFlag;
+			CServerInfo* serverInfo = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
 			// The rip mode flag is 32 for continuous manual recording and 64 otherwise. Automatic
 			// recording uses 64 and listen-only uses 128.
-			if (countinous == flag)
+			if (countinous)
 			{
-				rM_MANUAL = 32;
+				ripModeFlag = 32;
 			}
 			else
 			{
-				rM_MANUAL = 64;
+				ripModeFlag = 64;
 			}
 			// Each start overwrites m_pRipper, so a ripper started earlier is no longer referenced
 			// by this wrapper.
-			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_BUTTON, (ushort)rM_MANUAL), ptr, null);
+			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_BUTTON, (ushort)ripModeFlag), serverInfo, null);
 			GC.KeepAlive(this);
 		}
 
 		public virtual unsafe void StartAutomatic()
 		{
-			CServerInfo* ptr = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
-			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_AUTOMATIC, 64), ptr, null);
+			CServerInfo* serverInfo = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
+			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_AUTOMATIC, 64), serverInfo, null);
 			GC.KeepAlive(this);
 		}
 
 		public virtual unsafe void StartPlayOnly()
 		{
-			CServerInfo* ptr = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
-			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_BUTTON, 128), ptr, null);
+			CServerInfo* serverInfo = RTStreamItemToServerInfo(m_rippingItem.StreamItem);
+			m_pRipper = Start(Module1.MakeRipMode(RECORDING_REASON.RM_BUTTON, 128), serverInfo, null);
 			GC.KeepAlive(this);
 		}
 
@@ -112,10 +111,10 @@ namespace AutoRip
 		/// </summary>
 		protected unsafe CServerInfo* RTStreamItemToServerInfo(IRTStreamItem streamItem, CStringW* recordingJobComment)
 		{
-			CServerInfo* ptr = RTStreamItemToServerInfo(streamItem);
-			Module1.SetRecordingJobComment(ptr, recordingJobComment);
+			CServerInfo* serverInfo = RTStreamItemToServerInfo(streamItem);
+			Module1.SetRecordingJobComment(serverInfo, recordingJobComment);
 			GC.KeepAlive(this);
-			return ptr;
+			return serverInfo;
 		}
 
 		/// <summary>

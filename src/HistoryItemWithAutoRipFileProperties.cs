@@ -42,7 +42,7 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 
 	~HistoryItemWithAutoRipFileProperties()
 	{
-		Dispose(A_0: false);
+		Dispose(disposing: false);
 	}
 
 	private void DisposeManaged()
@@ -102,9 +102,9 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			DisposeManaged();
 		}
@@ -116,7 +116,7 @@ internal class HistoryItemWithAutoRipFileProperties : HistoryTrack, IDisposable
 
 	public sealed override void Dispose()
 	{
-		Dispose(A_0: true);
+		Dispose(disposing: true);
 		GC.SuppressFinalize(this);
 	}
 }

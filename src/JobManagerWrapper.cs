@@ -19,9 +19,9 @@ public class JobManagerWrapper : IJobManagerWrapper, IDisposable
 	{
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			DisposeManaged();
 		}
@@ -29,7 +29,7 @@ public class JobManagerWrapper : IJobManagerWrapper, IDisposable
 
 	public void Dispose()
 	{
-		Dispose(A_0: true);
+		Dispose(disposing: true);
 		GC.SuppressFinalize(this);
 	}
 }

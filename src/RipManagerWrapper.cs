@@ -31,9 +31,9 @@ internal class RipManagerWrapper : IRipManagerWrapper, IDisposable
 		return new RippingWrapper(itm, m_rippingThreadContext, _bsLogic, m_pTormeraManager);
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			DisposeManaged();
 		}
@@ -41,7 +41,7 @@ internal class RipManagerWrapper : IRipManagerWrapper, IDisposable
 
 	public void Dispose()
 	{
-		Dispose(A_0: true);
+		Dispose(disposing: true);
 		GC.SuppressFinalize(this);
 	}
 }

@@ -11,9 +11,9 @@ namespace ATL
 		/// Frees the native storage behind the wrapper. The 4-byte struct must never be used after
 		/// this call.
 		/// </summary>
-		public static void operator_delete(CStringW* A_0)
+		public static void operator_delete(CStringW* pString)
 		{
-			Module1.delete((void*)A_0);
+			Module1.delete(pString);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace AutoRip
 	{
 		~RippingWrapper()
 		{
-			Dispose(A_0: false);
+			Dispose(disposing: false);
 		}
 
 		protected unsafe CServerInfo* RTStreamItemToServerInfo(IRTStreamItem streamItem)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RipperDll.Tests
 {
-	/// <summary>The recording jobs, through the RadioBussinessLogic and the ripping thread context that the joined program creates.</summary>
+	/// <summary>Recording and its controls, through the RadioBussinessLogic and the ripping thread context that the joined program creates.</summary>
 	public unsafe class RecordingTests : IDisposable
 	{
 		private readonly HostTormeraInterfaces host;
